@@ -1,175 +1,260 @@
-using NovelGeneralActivity;
-using NovelImageObjectNS;
-using NovelQCGeneralControl;
 using System;
+using System.Linq;
 using System.Windows.Controls;
-using ShareLibraryWPF;
-using System.Windows;
+using System.Threading;
+using NovelProtocolInterface;
+using NovelImageInterface;
+using NovelQCGeneralControl;
+using Dicom;
+using NovelImageObjectNS;
+using System.Diagnostics;
 
 namespace NovelQCDetSystemShieldLeakageActivityNS
 {
     /// <summary>
-    /// NovelQCDSSLDet.xaml 的交互逻辑
+    /// Pairs a DICOM tag with the row name it fills in the acquisition parameter table.
     /// </summary>
-    public partial class NovelQCDSSLDet : UserControl
+    public struct DicomTagParamPair
     {
-        public NovelProtocolInterface.INovelActivity Activity { get; set; } = null;
-        public DsslProcessUnit CurrentProcessUnit { get; set; }
-        /// <summary>
-        /// Plain auto-property with no change notification, so only a binding can update it.
-        /// </summary>
-        public bool CalcDetector { get; set; } = true;        //是否计算该探测器，默认计算
-        public string DetectorName { get; set; } = "";           //探测器名字
-        private String m_strCollType = "LEGP";
+        public DicomTag tag;
+        public string param;
+    }
+	///<summary>
+	/// NovelQCDSSLPanel.xaml 的交互逻辑
+	///</summary>
+public partial class NovelQCDSSLPanel : UserControl, INovelActivityDisplayWidget
+{
+    INovelActivity _activity = null;
 
-        public NovelQCDSSLDet()
+    public NovelQCDSSLPanel()
+    {
+        InitializeComponent();
+
+        QCDSSLDet1Panel.DetectorName = "探测器1";
+        QCDSSLDet2Panel.DetectorName = "探测器2";
+        ShareLibraryWPF.StyleChange.TextTextBlock(this);
+    }
+
+    #region INovelActivityDisplayWidget Interface Implementation
+    public INovelActivity Activity
+    {
+        get
         {
-            this.InitializeComponent();
-            this.DataContext = this;
-            QCValueTable.QCValueTableDisplayName = "探头屏蔽的QC结果";  
-            AcqParamTable.QCValueTableDisplayName = "采集参数";  
-            QCValueTable.LoadTableDataTemplateFile(@"..\Config\QCConfig\DetSystemShieldLeakage\DSSLValue.xml");
-            AcqParamTable.LoadTableDataTemplateFile(@"..\Config\QCConfig\DetSystemShieldLeakage\DSSLAcqParam.xml");
-
-            QCImagePanel1.ImageViewTitle = "本底图像";
-            QCImagePanel2.ImageViewTitle = "探头视野正下方图像";
-            QCImagePanel3.ImageViewTitle = "机架正前方2m图像";
-            QCImagePanel4.ImageViewTitle = "机架侧方2m图像";
-            ShowOrHideItem(m_strCollType);
-
-            //设置样式
-            StyleChange.TextTextBlock(this);
+            return _activity;
         }
-
-        /// <summary>
-        /// Any click, checking or unchecking, restarts the calculation step.
-        /// </summary>
-        private void CalcDetCheckBox_Click(object sender, RoutedEventArgs e)
+        set
         {
-            NovelGeneralActivity.NovelGeneralActivity generalActivity = Activity as NovelGeneralActivity.NovelGeneralActivity;
-            if (null != generalActivity)
-            {
-                _ = generalActivity.OnCustomPanelCommand("ReCalc", null);//触发新的重新计算消息processMark
-            }
+            // The activity is stored before UpdateProcessUnit runs, because that method reads it
+            // back through the getter. Each detector panel also receives the same activity.
+            _activity = value;
+
+            QCDSSLDet1Panel.Activity = _activity;
+            QCDSSLDet2Panel.Activity = _activity;
+
+            // Process units are rebound whenever the activity changes. Setting an activity of
+            // another type leaves the previous units in place.
+            UpdateProcessUnit();
         }
+    }
 
-        public void UpdateCollType(String strCollType)
-        {
-            m_strCollType = strCollType;
-            ShowOrHideItem(m_strCollType);
-        }
+    public string Title { get; set; }
 
-        /// <summary>
-        /// The bHide argument is true to hide, so only the rows of the current collimator stay
-        /// visible. An unknown type shows the MPH rows.
-        /// </summary>
-        private void ShowOrHideItem(String strCollType)
+    public void Show(bool bShow)
+    {
+        // Visibility may only be set on the UI thread. Calls from other threads are queued with
+        // BeginInvoke and return before the change is applied.
+        if (Thread.CurrentThread != this.Dispatcher.Thread)
         {
-            if (strCollType.CompareTo("LEHR") == 0)
+            if (bShow)
             {
-                ShowOrHideLEHRItem(false);
-                ShowOrHideLEGPItem(true);
-                ShowOrHideHEGPItem(true);
-                ShowOrHideMPHItem(true);
-            }
-            else if (strCollType.CompareTo("LEGP") == 0)
-            {
-                ShowOrHideLEHRItem(true);
-                ShowOrHideLEGPItem(false);
-                ShowOrHideHEGPItem(true);
-                ShowOrHideMPHItem(true);
-            }
-            else if (strCollType.CompareTo("HEGP") == 0)
-            {
-                ShowOrHideLEHRItem(true);
-                ShowOrHideLEGPItem(true);
-                ShowOrHideHEGPItem(false);
-                ShowOrHideMPHItem(true);
+                this.Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        this.Visibility = System.Windows.Visibility.Visible;
+                    }
+                ));
             }
             else
             {
-                ShowOrHideLEHRItem(true);
-                ShowOrHideLEGPItem(true);
-                ShowOrHideHEGPItem(true);
-                ShowOrHideMPHItem(false);
+                this.Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        this.Visibility = System.Windows.Visibility.Collapsed;
+                    }
+                ));
             }
         }
-
-        /// <summary>
-        /// Each collimator has three rows, L, LF and LS, keyed with its suffix in the table
-        /// template.
-        /// </summary>
-        private void ShowOrHideLEHRItem(bool bHide)
+        else
         {
-            QCValueTable.HideValueData("L_LEHR", bHide);
-            QCValueTable.HideValueData("LF_LEHR", bHide);
-            QCValueTable.HideValueData("LS_LEHR", bHide);
-        }
-
-        private void ShowOrHideLEGPItem(bool bHide)
-        {
-            QCValueTable.HideValueData("L_LEGP", bHide);
-            QCValueTable.HideValueData("LF_LEGP", bHide);
-            QCValueTable.HideValueData("LS_LEGP", bHide);
-        }
-        private void ShowOrHideHEGPItem(bool bHide)
-        {
-            QCValueTable.HideValueData("L_HEGP", bHide);
-            QCValueTable.HideValueData("LF_HEGP", bHide);
-            QCValueTable.HideValueData("LS_HEGP", bHide);
-        }
-        private void ShowOrHideMPHItem(bool bHide)
-        {
-            QCValueTable.HideValueData("L_MPH", bHide);
-            QCValueTable.HideValueData("LF_MPH", bHide);
-            QCValueTable.HideValueData("LS_MPH", bHide);
-        }
-
-        /// <summary>
-        /// The collimator type comes from the results, which keep the default "LEGP" unless set
-        /// elsewhere.
-        /// </summary>
-        public void UpdateResultsWidget(DsslResultsParam results)
-        {
-            QCValueTable.SetValueData("QCTime", results.dtQC.ToString());
-            String strDetName = "探测器" + results.nDetectorSn.ToString();
-            QCValueTable.SetValueData("DetectorName", strDetName);
-            QCValueTable.SetValueData("IsotopeName", results.strIsotope);
-            QCValueTable.SetValueData("CollType", results.strCollType);
-            UpdateCollType(results.strCollType);
-            UpdateResults(results);
-        }
-
-        /// <summary>
-        /// Writes into the rows of the current collimator only, with two decimals, for example
-        /// 0.1234 gives "0.12".
-        /// </summary>
-        private void UpdateResults(DsslResultsParam results)
-        {
-            if (m_strCollType.CompareTo("LEHR") == 0)
+            if (bShow)
             {
-                QCValueTable.SetValueData("L_LEHR", results.fL.ToString("0.00"));
-                QCValueTable.SetValueData("LF_LEHR", results.fLF.ToString("0.00"));
-                QCValueTable.SetValueData("LS_LEHR", results.fLS.ToString("0.00"));
-            }
-            else if (m_strCollType.CompareTo("LEGP") == 0)
-            {
-                QCValueTable.SetValueData("L_LEGP", results.fL.ToString("0.00"));
-                QCValueTable.SetValueData("LF_LEGP", results.fLF.ToString("0.00"));
-                QCValueTable.SetValueData("LS_LEGP", results.fLS.ToString("0.00"));
-            }
-            else if (m_strCollType.CompareTo("HEGP") == 0)
-            {
-                QCValueTable.SetValueData("L_HEGP", results.fL.ToString("0.00"));
-                QCValueTable.SetValueData("LF_HEGP", results.fLF.ToString("0.00"));
-                QCValueTable.SetValueData("LS_HEGP", results.fLS.ToString("0.00"));
+                this.Visibility = System.Windows.Visibility.Visible;
             }
             else
             {
-                QCValueTable.SetValueData("L_MPH", results.fL.ToString("0.00"));
-                QCValueTable.SetValueData("LF_MPH", results.fLF.ToString("0.00"));
-                QCValueTable.SetValueData("LS_MPH", results.fLS.ToString("0.00"));
+                this.Visibility = System.Windows.Visibility.Collapsed;
             }
         }
     }
+
+    public void UpdatePanel(string updateContent="")
+    {
+        // Unknown or empty content strings are ignored.
+        switch (updateContent)
+        {
+            // The images are loaded before the acquisition table is filled, and both steps read
+            // from ListOriImageInst.
+            case "Update_Image":
+                LoadImage();
+                UpdateAcqParamTable();
+            break;
+            case "Update_QCResult":
+                UpdateQCResult();
+            break;
+            case "Update_Det1QCResult":
+                UpdateDet1QCResults();
+                break;
+            case "Update_Det2QCResult":
+                UpdateDet2QCResults();
+                break;
+            default:
+                break;
+        }
+    }
+    #endregion 
+
+    private void LoadImage()
+    {
+        NovelQCDetSystemShieldLeakageActivity activity = Activity as NovelQCDetSystemShieldLeakageActivity;
+        if (activity == null) return;
+
+        INovelGeneralImageViewController[] QCImageControllers = new INovelGeneralImageViewController[]
+        {
+            QCDSSLDet1Panel.QCImagePanel1.ImageViewController, QCDSSLDet1Panel.QCImagePanel2.ImageViewController,
+            QCDSSLDet1Panel.QCImagePanel3.ImageViewController, QCDSSLDet1Panel.QCImagePanel4.ImageViewController,
+            QCDSSLDet2Panel.QCImagePanel1.ImageViewController, QCDSSLDet2Panel.QCImagePanel2.ImageViewController,
+            QCDSSLDet2Panel.QCImagePanel3.ImageViewController, QCDSSLDet2Panel.QCImagePanel4.ImageViewController
+        };
+
+        // Controllers map by index onto ListOriImageInst: entries 0-3 go to detector 1's four
+        // image panels and 4-7 to detector 2's. The list must therefore hold at least eight
+        // instances, or indexing throws.
+        for (int i = 0; i < QCImageControllers.Count(); i++)
+        {
+            QCImageControllers[i].ClearImageContainers();
+            QCImageControllers[i].AddImageContainer(activity.ListOriImageInst[i]);
+        }
+    }
+
+    private void UpdateAcqParamTable()
+    {
+        NovelQCDetSystemShieldLeakageActivity activity = Activity as NovelQCDetSystemShieldLeakageActivity;
+        if (activity == null) return;
+
+        NovelQCDSSLDet[] QCDSSLDetPanels = new NovelQCDSSLDet[] { QCDSSLDet1Panel, QCDSSLDet2Panel };
+
+        for (int i = 0; i < QCDSSLDetPanels.Count(); i++)
+        {
+            // Update the acquisition parameters table
+            DicomTagParamPair[] paramInfoAry = new DicomTagParamPair[]
+                {
+                    new DicomTagParamPair{tag = DicomTag.PatientName, param="PatientName"},     
+                    new DicomTagParamPair{tag = DicomTag.StudyID, param="StudyName"},           
+                    new DicomTagParamPair{tag = DicomTag.SeriesDescription, param="SeriesName"}, 
+                    new DicomTagParamPair{tag = DicomTag.BodyPartExamined, param="BodyPart"}    
+                };
+
+            // Both detector tables read their header values from the first original image, so
+            // detector 2 shows detector 1's acquisition details. A null first image stops the
+            // whole update, leaving both tables unchanged.
+            NovelInstance oriFromImageInst = activity.ListOriImageInst[0];
+            if (oriFromImageInst == null)
+            {
+                return;
+            }
+
+            foreach (DicomTagParamPair param in paramInfoAry)
+            {
+                // The same header value is written into both the vertical and horizontal columns
+                // of the row named by param.
+                var tagValue = oriFromImageInst.GetDICOMTagValue<string>(param.tag, "");
+                if (tagValue != null)
+                {
+                    QCDSSLDetPanels[i].AcqParamTable.SetTableParam(param.param, "VerticalGrain", tagValue);
+                    QCDSSLDetPanels[i].AcqParamTable.SetTableParam(param.param, "HorizontalGrain", tagValue);
+                }
+            }
+        }
+    }
+
+    private void UpdateQCResult()
+    {
+        NovelQCDetSystemShieldLeakageActivity activity = Activity as NovelQCDetSystemShieldLeakageActivity;
+        if (activity == null) return;
+
+        NovelQCDSSLDet[] QCDSSLDetPanels = new NovelQCDSSLDet[] { QCDSSLDet1Panel, QCDSSLDet2Panel };
+
+        for (int det = 0; det < QCDSSLDetPanels.Count(); det++)
+        {
+            // The detector name is built from the panel index, so index 0 shows "探测器1". This
+            // matches the names set in the constructor.
+            QCDSSLDetPanels[det].QCValueTable.SetValueData("DetectorName", "探测器" + (det+1).ToString());
+            // The test time is the local clock at the moment the results are shown, in the current
+            // culture's format, not a time read from the images.
+            QCDSSLDetPanels[det].QCValueTable.SetValueData("QCTime", DateTime.Now.ToString());
+        }
+    }
+    
+    /// <summary>
+    /// This reports whether detector 1 is selected for the leakage calculation. IsSecondDetSelected
+    /// does the same for detector 2.
+    /// </summary>
+    public bool IsFirstDetSelected()
+    {
+        return QCDSSLDet1Panel.CalcDetector;
+    }
+
+    public bool IsSecondDetSelected()
+    {
+        return QCDSSLDet2Panel.CalcDetector;
+    }
+
+    public void UpdateDet1CollType(string strCollType)
+    {
+        QCDSSLDet1Panel.UpdateCollType(strCollType);
+    }
+
+    public void UpdateDet2CollType(string strCollType)
+    {
+        QCDSSLDet2Panel.UpdateCollType(strCollType);
+    }
+
+    private void UpdateDet1QCResults()
+    {
+        // This assumes UpdateProcessUnit has already run with a matching activity. Otherwise
+        // CurrentProcessUnit may be null here.
+        var results = QCDSSLDet1Panel.CurrentProcessUnit.DsslResults;
+
+        QCDSSLDet1Panel.UpdateResultsWidget(results);
+    }
+
+    private void UpdateDet2QCResults()
+    {
+        var results = QCDSSLDet2Panel.CurrentProcessUnit.DsslResults;
+
+        QCDSSLDet2Panel.UpdateResultsWidget(results);
+    }
+
+    private void UpdateProcessUnit()
+    {
+        NovelQCDetSystemShieldLeakageActivity activity = Activity as NovelQCDetSystemShieldLeakageActivity;
+        if (activity == null) return;
+
+        QCDSSLDet1Panel.CurrentProcessUnit = activity.Det1DsslProcessUnit;
+        QCDSSLDet2Panel.CurrentProcessUnit = activity.Det2DsslProcessUnit;
+    }
+
+    private void QCDSSLDet1Panel_Loaded(object sender, System.Windows.RoutedEventArgs e)
+    {
+
+    }
+}
 }
