@@ -8,8 +8,7 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
     public class DsslResultsParam
     {
         /// <summary>
-        /// Never assigned in the code shown, so the results table shows the default DateTime unless
-        /// something else sets it.
+        /// The time of the last successful calculation.
         /// </summary>
         public DateTime dtQC;               //检测时间
         public int nDetectorSn = 1;         //探测器编号

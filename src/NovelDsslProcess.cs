@@ -132,6 +132,7 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
                 m_dsslResults.fL = SBData[0];
                 m_dsslResults.fLF = SBData[1];
                 m_dsslResults.fLS = SBData[2];
+                m_dsslResults.dtQC = DateTime.Now;
                 bResult = true;
             }
 

@@ -162,10 +162,9 @@ public partial class NovelQCDSSLPanel : UserControl, INovelActivityDisplayWidget
                     new DicomTagParamPair{tag = DicomTag.BodyPartExamined, param="BodyPart"}    
                 };
 
-            // Both detector tables read their header values from the first original image, so
-            // detector 2 shows detector 1's acquisition details. A null first image stops the
-            // whole update, leaving both tables unchanged.
-            NovelInstance oriFromImageInst = activity.ListOriImageInst[0];
+            // Each detector table reads its header values from that detector's background image,
+            // the first of its four inputs. A null image stops the rest of the update.
+            NovelInstance oriFromImageInst = activity.ListOriImageInst[i * 4];
             if (oriFromImageInst == null)
             {
                 return;
