@@ -14,14 +14,12 @@ namespace AlgorithCSWrapper
     {
         public string strDllName;
         public string strAlgorith;
-        public string strParamPath;
         public long nFinshCode;
 
         public St_AlgorithType(string dllName, string algorithm, string paramPath, long finishCode)
         {
             strDllName = dllName;
             strAlgorith = algorithm;
-            strParamPath = paramPath;
             nFinshCode = finishCode;
         }
 
@@ -38,8 +36,8 @@ namespace AlgorithCSWrapper
 
     public static class AlgorithWrapper
     {
-        public const int FinishCode = 0;
-        public const int ErrorCode = 1;
+        private const int FinishCode = 0;
+        private const int ErrorCode = 1;
         private const string ShieldLeakageAlgorith = "SystemDetectorShieldLeakage";
         private const int OutputSize = 3 * sizeof(float);      //L, LF, LS
 
