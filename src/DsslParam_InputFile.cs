@@ -63,10 +63,9 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
                                 switch ((Dssl_Setting)index)
                                 {
                                     case Dssl_Setting.Dssl_HalfLifePeriod:
-                                        // Uses the current culture, so a comma decimal separator
-                                        // would appear in the file on such systems. For example,
+                                        // Always with a point, whatever the culture. For example,
                                         // 21672 becomes "21672.00".
-                                        sw.Write(String.Format("{0:F2}", param.fHalfLifePeriod));
+                                        sw.Write(String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:F2}", param.fHalfLifePeriod));
                                         break;
                                     case Dssl_Setting.Dssl_ImgTimeFilePath:
                                         sw.Write(param.strImgTimeFilePath);

@@ -33,8 +33,8 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
         }
 
         /// <summary>
-        /// Returns -1 when any acquisition is missing. Otherwise it returns the sum of the frame
-        /// counts of all four instances as stored, including frames of other detectors.
+        /// Returns -1 when any acquisition is missing. Otherwise it returns the sum of one
+        /// detector's frame counts over all four instances, as GetImgData writes them.
         /// </summary>
         public int NumOfFrames()
         {
@@ -42,10 +42,10 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
             {
                 return -1;
             }
-            return Convert.ToInt32(bkgInst.GetFrameCount() +
-                visualFieldInst.GetFrameCount() +
-                front2mInst.GetFrameCount() +
-                sog2mInst.GetFrameCount());
+            return Convert.ToInt32(bkgInst.GetFrameCount() / bkgInst.nMDetectorModule.listDetectorInfoSQ.Count +
+                visualFieldInst.GetFrameCount() / visualFieldInst.nMDetectorModule.listDetectorInfoSQ.Count +
+                front2mInst.GetFrameCount() / front2mInst.nMDetectorModule.listDetectorInfoSQ.Count +
+                sog2mInst.GetFrameCount() / sog2mInst.nMDetectorModule.listDetectorInfoSQ.Count);
         }
     }
 
@@ -177,9 +177,7 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
 
             param.nImageXSize = inst.Width;                 //矩阵大小
             param.nImageYSize = inst.Height;                //矩阵大小
-            // The total frame count over all four instances is written as ImageFrames. GetImgData
-            // writes only this detector's frames, so the two agree only for single-detector
-            // instances.
+            // This detector's frame count over all four instances, as GetImgData writes them.
             param.nImageFrames = m_inputData.NumOfFrames();                 //帧数
 
             strParFilePath = strParentPath + strPrefixPath + ".par";
@@ -225,10 +223,10 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
                     // absent. ParseExact throws unless the text has exactly six fractional-second
                     // digits.
                     if (strAcqDateTime == null) strAcqDateTime = m_inputData.visualFieldInst.generalImageModule.AcquisitionDate + m_inputData.visualFieldInst.generalImageModule.AcquisitionTime;
-                    DateTime dtBegin = DateTime.ParseExact(strAcqDateTime, format, CultureInfo.CurrentCulture);
+                    DateTime dtBegin = DateTime.ParseExact(strAcqDateTime, format, DateTimeFormatInfo.InvariantInfo);
                     int nBeginTMS = 0;
-                    // The result of this write is ignored, unlike the two calls that follow.
-                    WriteTimeInfo(m_inputData.visualFieldInst, nBeginTMS, writer);
+                    if (!WriteTimeInfo(m_inputData.visualFieldInst, nBeginTMS, writer))
+                        return false;
 
                     strAcqDateTime = m_inputData.front2mInst.generalImageModule.AcquisitionDateTime;
                     if (strAcqDateTime == null) strAcqDateTime = m_inputData.front2mInst.generalImageModule.AcquisitionDate + m_inputData.front2mInst.generalImageModule.AcquisitionTime;

@@ -83,6 +83,8 @@ namespace NovelQCDetSystemShieldLeakageActivity.Tests
             byte[] data = File.ReadAllBytes(strFile);
             Assert.Equal(4 * 4 * sizeof(float), data.Length);
             Assert.Equal(new[] { 7f, 8f, 9f, 65535f }, Enumerable.Range(0, 4).Select(i => BitConverter.ToSingle(data, i * 4)));
+            // The parameter file's frame count agrees with the frames written.
+            Assert.Equal(4, new DetInputData { bkgInst = twoDetectors, visualFieldInst = twoDetectors, front2mInst = twoDetectors, sog2mInst = twoDetectors }.NumOfFrames());
 
             // Frames not split evenly among the detectors fail the save.
             twoDetectors.Frames.Add(new NovelFrame { Detector = 2, PixelData = new UInt16[4] });
