@@ -80,15 +80,14 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
         {
             System.Diagnostics.Debug.WriteLine("DsslProcessUnit Begin");
 
-            String param = st_AlgorithType.strAlgorith;
-            m_Algorithm = AlgorithWrapper.InitAlgorith(param, "", st_AlgorithType.strDllName);
+            m_Algorithm = AlgorithWrapper.InitAlgorith(st_AlgorithType.strAlgorith, "", st_AlgorithType.strDllName);
 
             System.Diagnostics.Debug.WriteLine("DsslProcessUnit end");
         }
 
         public void Release()
         {
-            Boolean result = AlgorithWrapper.UnloadAlgorith(m_Algorithm);
+            AlgorithWrapper.UnloadAlgorith(m_Algorithm);
             m_Algorithm = IntPtr.Zero;
         }
 
@@ -110,8 +109,7 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
                 return false;
             }
 
-            String inputParam = strParFilePath;     //算法入参参数
-            Int32 resultCode = AlgorithWrapper.Calculate(m_Algorithm, inputParam, "", 0);
+            Int32 resultCode = AlgorithWrapper.Calculate(m_Algorithm, strParFilePath, "", 0);
             if (resultCode != st_AlgorithType.nFinshCode)
             {
                 return false;
@@ -370,7 +368,7 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
                 return false;
             }
 
-            Int32 totalReadSize = Convert.ToInt32((nWidth * nHeight * nFrame));
+            Int32 totalReadSize = Convert.ToInt32(nWidth * nHeight * nFrame);
             float[] buff = new float[totalReadSize];
             for (int i = 0; i < nFrame; i++)
             {

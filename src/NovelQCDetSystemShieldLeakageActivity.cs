@@ -36,8 +36,7 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
             {
                 case "NovelQCDetSystemShieldLeakageActivity":
                     // A fresh activity is created on every call.
-                    NovelGeneralActivity.NovelGeneralActivity activity = new NovelQCDetSystemShieldLeakageActivity();
-                    obj = activity;
+                    obj = new NovelQCDetSystemShieldLeakageActivity();
                     break;
             }
 

@@ -7,8 +7,7 @@ namespace NovelGeneralFactoryNS
         /// </summary>
         public NovelGeneralCreatorNS.INovelGeneralCreator CreateGFCreator()
         {
-            NovelQCDetSystemShieldLeakageActivityNS.NovelGFCreator creator = new NovelQCDetSystemShieldLeakageActivityNS.NovelGFCreator();
-            return creator;
+            return new NovelQCDetSystemShieldLeakageActivityNS.NovelGFCreator();
         }
     }
 }
