@@ -43,14 +43,14 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
                 {
                     using (StreamWriter sw = new StreamWriter(strFilePath))
                     {
-                        string line1 = "";
+                        string templateLine = "";
                         while (!readStreamNemaTemplatesPar.EndOfStream)
                         {
                             bool bReplaced = false;
-                            line1 = readStreamNemaTemplatesPar.ReadLine();
+                            templateLine = readStreamNemaTemplatesPar.ReadLine();
                             // Only spaces are trimmed, so a tab-indented template line is still
                             // matched by Contains but loses nothing.
-                            string line = line1.Trim(new char[] { ' ' });
+                            string line = templateLine.Trim(new char[] { ' ' });
                             // The first key contained anywhere in the line wins. A key that is a
                             // substring of another key would shadow it if listed earlier.
                             int index = Array.FindIndex(Dssl_Setting_String, 0, str => line.Contains(str));
@@ -92,7 +92,7 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
                             }
                             if (!bReplaced)
                             {
-                                sw.WriteLine(line1);
+                                sw.WriteLine(templateLine);
                             }
                         }
                         sw.Flush();

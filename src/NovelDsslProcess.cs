@@ -167,11 +167,11 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
                 return false;
             }
 
-            string strCollType = "";
+            string strIsotope = "";
             // The helper returns the half-life in seconds and writes the isotope name into its ref
-            // argument, despite that argument's name.
-            param.fHalfLifePeriod = DcmFun.GetIsotopHalfLifeToS(inst, ref strCollType);
-            m_dsslResults.strIsotope = strCollType;
+            // argument.
+            param.fHalfLifePeriod = DcmFun.GetIsotopHalfLifeToS(inst, ref strIsotope);
+            m_dsslResults.strIsotope = strIsotope;
 
             param.nImageXSize = inst.Width;                 //矩阵大小
             param.nImageYSize = inst.Height;                //矩阵大小

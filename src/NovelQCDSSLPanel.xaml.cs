@@ -164,8 +164,8 @@ public partial class NovelQCDSSLPanel : UserControl, INovelActivityDisplayWidget
 
             // Each detector table reads its header values from that detector's background image,
             // the first of its four inputs. A null image stops the rest of the update.
-            NovelInstance oriFromImageInst = activity.ListOriImageInst[i * 4];
-            if (oriFromImageInst == null)
+            NovelInstance bkgImageInst = activity.ListOriImageInst[i * 4];
+            if (bkgImageInst == null)
             {
                 return;
             }
@@ -174,7 +174,7 @@ public partial class NovelQCDSSLPanel : UserControl, INovelActivityDisplayWidget
             {
                 // The same header value is written into both the vertical and horizontal columns
                 // of the row named by param.
-                var tagValue = oriFromImageInst.GetDICOMTagValue<string>(param.tag, "");
+                var tagValue = bkgImageInst.GetDICOMTagValue<string>(param.tag, "");
                 if (tagValue != null)
                 {
                     QCDSSLDetPanels[i].AcqParamTable.SetTableParam(param.param, "VerticalGrain", tagValue);

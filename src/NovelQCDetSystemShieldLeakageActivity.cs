@@ -146,21 +146,21 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
                         }
                     }
 
-                    DetInputData detInputData = new DetInputData();
-                    DetInputData detInputData1 = new DetInputData();
+                    DetInputData det1InputData = new DetInputData();
+                    DetInputData det2InputData = new DetInputData();
 
-                    detInputData.bkgInst = m_listOriImageInst[0];
-                    detInputData.visualFieldInst = m_listOriImageInst[1];
-                    detInputData.front2mInst = m_listOriImageInst[2];
-                    detInputData.sog2mInst = m_listOriImageInst[3];
+                    det1InputData.bkgInst = m_listOriImageInst[0];
+                    det1InputData.visualFieldInst = m_listOriImageInst[1];
+                    det1InputData.front2mInst = m_listOriImageInst[2];
+                    det1InputData.sog2mInst = m_listOriImageInst[3];
 
-                    detInputData1.bkgInst = m_listOriImageInst[4];
-                    detInputData1.visualFieldInst = m_listOriImageInst[5];
-                    detInputData1.front2mInst = m_listOriImageInst[6];
-                    detInputData1.sog2mInst = m_listOriImageInst[7];
+                    det2InputData.bkgInst = m_listOriImageInst[4];
+                    det2InputData.visualFieldInst = m_listOriImageInst[5];
+                    det2InputData.front2mInst = m_listOriImageInst[6];
+                    det2InputData.sog2mInst = m_listOriImageInst[7];
 
-                    m_dsslFirstDetProcessUnit.SetDsslData(detInputData, 1);
-                    m_dsslSecondDetProcessUnit.SetDsslData(detInputData1, 2);
+                    m_dsslFirstDetProcessUnit.SetDsslData(det1InputData, 1);
+                    m_dsslSecondDetProcessUnit.SetDsslData(det2InputData, 2);
 
                     OnCustomPanelCommand(ActivityCommandDefine.UpdateImage, null);
                     break;
