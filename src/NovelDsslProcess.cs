@@ -94,7 +94,7 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
         #endregion
 
 
-        #region Step 4 图像校正主算法
+        #region 探头屏蔽主算法
 
         /// <summary>
         /// Writes the input files, runs the algorithm and reads back three floats. Returns false on

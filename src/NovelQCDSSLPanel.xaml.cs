@@ -102,17 +102,17 @@ public partial class NovelQCDSSLPanel : UserControl, INovelActivityDisplayWidget
         {
             // The images are loaded before the acquisition table is filled, and both steps read
             // from ListOriImageInst.
-            case "Update_Image":
+            case NovelQCDetSystemShieldLeakageActivity.ActivityCommandDefine.UpdateImage:
                 LoadImage();
                 UpdateAcqParamTable();
             break;
-            case "Update_QCResult":
+            case NovelQCDetSystemShieldLeakageActivity.ActivityCommandDefine.UpdateQCResult:
                 UpdateQCResult();
             break;
-            case "Update_Det1QCResult":
+            case NovelQCDetSystemShieldLeakageActivity.ActivityCommandDefine.UpdateDet1QCResult:
                 UpdateDet1QCResults();
                 break;
-            case "Update_Det2QCResult":
+            case NovelQCDetSystemShieldLeakageActivity.ActivityCommandDefine.UpdateDet2QCResult:
                 UpdateDet2QCResults();
                 break;
             default:
