@@ -49,7 +49,7 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
             NovelGeneralActivity.NovelGeneralActivity generalActivity = Activity as NovelGeneralActivity.NovelGeneralActivity;
             if (null != generalActivity)
             {
-                _ = generalActivity.OnCustomPanelCommand(NovelQCDetSystemShieldLeakageActivity.ActivityCommandDefine.ReCalc_Command, null);//触发新的重新计算消息processMark
+                _ = generalActivity.OnCustomPanelCommand(NovelQCDetSystemShieldLeakageActivity.ActivityCommandDefine.ReCalc_Command, null);//触发新的重新计算消息
             }
         }
 

@@ -197,7 +197,7 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
         {
             // ReCalc reruns the calculation step and is the only command not forwarded to the
             // panel.
-            if (strCommandID == ActivityCommandDefine.ReCalc_Command)//响应界面过来的重新计算mark
+            if (strCommandID == ActivityCommandDefine.ReCalc_Command)//响应界面过来的重新计算
             {
                 RestartStep(1);
             }
